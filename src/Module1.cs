@@ -23,8 +23,8 @@ namespace ConsoleApplication1
         {
             // Both output files are truncated at start, so each run rebuilds the matrix from the
             // first curve.
-            File.WriteAllText(FileSystem.CurDir() + "\\matrix.txt", "");
-            File.WriteAllText(FileSystem.CurDir() + "\\parameters.txt", "");
+            File.WriteAllText(FileSystem.CurDir() + "/matrix.txt", "");
+            File.WriteAllText(FileSystem.CurDir() + "/parameters.txt", "");
             Console.WriteLine("Enter s parameter:");
             parametroS = Conversions.ToShort(Console.ReadLine());
             Console.WriteLine("Enter number evacutaion curves:");
@@ -37,7 +37,7 @@ namespace ConsoleApplication1
                 // so the file must hold at least as many lines as the curve count entered.
                 stringhe = File.ReadAllLines(FileSystem.CurDir() + "/evacuationCurves.txt", Encoding.ASCII);
 
-                StreamWriter matrixWriter = new StreamWriter(FileSystem.CurDir() + "\\matrix.txt", true);
+                StreamWriter matrixWriter = new StreamWriter(FileSystem.CurDir() + "/matrix.txt", true);
                 matrixWriter.WriteLine(stringhe[contatore - 1]);
                 matrixWriter.Close();
 
@@ -46,7 +46,7 @@ namespace ConsoleApplication1
                 if (contatore > 2)
                 {
                     decimal[] parametri = ottieniParamentri();
-                    StreamWriter parametersWriter = new StreamWriter(FileSystem.CurDir() + "\\parameters.txt", true);
+                    StreamWriter parametersWriter = new StreamWriter(FileSystem.CurDir() + "/parameters.txt", true);
                     parametersWriter.WriteLine(
                         Conversions.ToString(parametri[0]) + "\t" +
                         Conversions.ToString(parametri[1]) + "\t" +
