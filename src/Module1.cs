@@ -45,7 +45,7 @@ namespace ConsoleApplication1
                 // cumulative stages of the matrix.
                 if (contatore > 2)
                 {
-                    decimal[] parametri = ottieniParamentri();
+                    decimal[] parametri = ottieniParametri();
                     StreamWriter parametersWriter = new StreamWriter(FileSystem.CurDir() + "/parameters.txt", true);
                     parametersWriter.WriteLine(
                         Conversions.ToString(parametri[0]) + "\t" +
@@ -58,7 +58,7 @@ namespace ConsoleApplication1
             }
         }
 
-        public static decimal[] ottieniParamentri()
+        public static decimal[] ottieniParametri()
         {
             // Six slots are allocated but only the first five are filled and written.
             decimal[] risultato = new decimal[6];
