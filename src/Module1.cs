@@ -8,7 +8,6 @@ namespace ConsoleApplication1
 {
     internal static class Module1
     {
-        private static string[] stringhefds;
         private static int inizioSerie;
         private static short numeroRighe;
         private static short numeroColonne;
