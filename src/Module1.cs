@@ -171,24 +171,24 @@ namespace ConsoleApplication1
             }
         }
 
-        public static decimal restituisciMediaColonna(decimal[,] matrice, short numeroColonne, short righeMatrice)
+        public static decimal restituisciMediaColonna(decimal[,] matrice, short colonna, short ultimaRiga)
         {
             decimal somma = 0m;
-            for (int riga = 0; riga <= righeMatrice; riga++)
-                somma += matrice[riga, numeroColonne];
-            // The divisor is righeMatrice + 1 because the row index is inclusive.
-            return somma / new decimal(checked(righeMatrice + 1));
+            for (int riga = 0; riga <= ultimaRiga; riga++)
+                somma += matrice[riga, colonna];
+            // The divisor is ultimaRiga + 1 because the row index is inclusive.
+            return somma / new decimal(checked(ultimaRiga + 1));
         }
 
-        public static decimal restituisciSDColonna(decimal[,] matrice, short numeroColonne, short righeMatrice)
+        public static decimal restituisciSDColonna(decimal[,] matrice, short colonna, short ultimaRiga)
         {
-            decimal media = restituisciMediaColonna(matrice, numeroColonne, righeMatrice);
+            decimal media = restituisciMediaColonna(matrice, colonna, ultimaRiga);
             decimal sommaQuadrati = 0m;
-            for (int riga = 0; riga <= righeMatrice; riga++)
-                sommaQuadrati = new decimal(Convert.ToDouble(sommaQuadrati) + Math.Pow(Convert.ToDouble(matrice[riga, numeroColonne] - media), 2d));
-            // Sample SD with n - 1 in the divisor, since righeMatrice is the last index. For rows
+            for (int riga = 0; riga <= ultimaRiga; riga++)
+                sommaQuadrati = new decimal(Convert.ToDouble(sommaQuadrati) + Math.Pow(Convert.ToDouble(matrice[riga, colonna] - media), 2d));
+            // Sample SD with n - 1 in the divisor, since ultimaRiga is the last index. For rows
             // 0..2 it divides by 2. Squares are summed in double and converted back each step.
-            return new decimal(Math.Pow(Convert.ToDouble(sommaQuadrati / new decimal((int)righeMatrice)), 0.5));
+            return new decimal(Math.Pow(Convert.ToDouble(sommaQuadrati / new decimal((int)ultimaRiga)), 0.5));
         }
 
         /// <summary>
