@@ -103,8 +103,8 @@ namespace ConsoleApplication1
             // Norm of the latest change in column means divided by the norm of the previous column
             // means; the same ratio is taken one step back, and the measure is how much that ratio
             // moved.
-            decimal moduloRelativoUltimo = (decimal)modulo(differenzeUltime) / (decimal)modulo(mediePenultime);
-            decimal moduloRelativoPenultimo = (decimal)modulo(differenzePenultime) / (decimal)modulo(medieTerzultime);
+            decimal moduloRelativoUltimo = modulo(differenzeUltime) / modulo(mediePenultime);
+            decimal moduloRelativoPenultimo = modulo(differenzePenultime) / modulo(medieTerzultime);
             decimal variazioneModulo = Math.Abs(moduloRelativoUltimo - moduloRelativoPenultimo);
 
             // Projection of the latest mean vector onto the previous one: dot product over squared
@@ -137,10 +137,10 @@ namespace ConsoleApplication1
             // double to decimal throws.
             decimal correlazioneUltima = Convert.ToDecimal(
                 Convert.ToDouble(prodottoScalare(incrementiUltimi, incrementiPenultimi)) /
-                Math.Pow(Convert.ToDouble((decimal)prodottoScalare(incrementiUltimi, incrementiUltimi) * (decimal)prodottoScalare(incrementiPenultimi, incrementiPenultimi)), 0.5));
+                Math.Pow(Convert.ToDouble(prodottoScalare(incrementiUltimi, incrementiUltimi) * prodottoScalare(incrementiPenultimi, incrementiPenultimi)), 0.5));
             decimal correlazionePenultima = Convert.ToDecimal(
                 Convert.ToDouble(prodottoScalare(incrementiPenultimi, incrementiTerzultimi)) /
-                Math.Pow(Convert.ToDouble((decimal)prodottoScalare(incrementiPenultimi, incrementiPenultimi) * (decimal)prodottoScalare(incrementiTerzultimi, incrementiTerzultimi)), 0.5));
+                Math.Pow(Convert.ToDouble(prodottoScalare(incrementiPenultimi, incrementiPenultimi) * prodottoScalare(incrementiTerzultimi, incrementiTerzultimi)), 0.5));
             decimal variazioneCorrelazione = Math.Abs(correlazioneUltima - correlazionePenultima);
 
             risultato[0] = variazioneMedia;
@@ -188,13 +188,13 @@ namespace ConsoleApplication1
                 sommaQuadrati = new decimal(Convert.ToDouble(sommaQuadrati) + Math.Pow(Convert.ToDouble(matrice[riga, colonna] - media), 2d));
             // Sample SD with n - 1 in the divisor, since ultimaRiga is the last index. For rows
             // 0..2 it divides by 2. Squares are summed in double and converted back each step.
-            return new decimal(Math.Pow(Convert.ToDouble(sommaQuadrati / new decimal((int)ultimaRiga)), 0.5));
+            return new decimal(Math.Pow(Convert.ToDouble(sommaQuadrati / new decimal(ultimaRiga)), 0.5));
         }
 
         /// <summary>
-        /// Euclidean norm, returned boxed as object, so callers must cast it to decimal.
+        /// Euclidean norm.
         /// </summary>
-        public static object modulo(decimal[] matrice)
+        public static decimal modulo(decimal[] matrice)
         {
             decimal sommaQuadrati = 0m;
             for (int indice = 0; indice <= matrice.Length - 1; indice++)
@@ -205,7 +205,7 @@ namespace ConsoleApplication1
         /// <summary>
         /// Only mat1's length is used, so mat2 must be at least as long.
         /// </summary>
-        public static object prodottoScalare(decimal[] mat1, decimal[] mat2)
+        public static decimal prodottoScalare(decimal[] mat1, decimal[] mat2)
         {
             decimal prodotto = 0m;
             for (int indice = 0; indice <= mat1.Length - 1; indice++)
